@@ -101,7 +101,7 @@ namespace NationalInstruments.Web.ServerConfiguration.Utilities
 
         private Task<WebServerConfigurationSummary> ReadSummaryAsync(CancellationToken token)
         {
-            using (var globalSettings = new GlobalServerConfiguration())
+            using (var globalSettings = new SharedModels.GlobalServerConfiguration())
             {
                 return ConfigurationSummaryReaderFactory.CreateReader(globalSettings).ReadConfigurationSummaryAsync(token);
             }

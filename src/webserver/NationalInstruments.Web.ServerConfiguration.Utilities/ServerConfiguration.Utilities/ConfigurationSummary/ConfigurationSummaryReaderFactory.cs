@@ -7,7 +7,7 @@ namespace NationalInstruments.Web.ServerConfiguration.Utilities.ConfigurationSum
 {
     internal static class ConfigurationSummaryReaderFactory
     {
-        public static IConfigurationSummaryReader CreateReader(GlobalServerConfiguration configuration)
+        public static IConfigurationSummaryReader CreateReader(SharedModels.GlobalServerConfiguration configuration)
         {
             try
             {
