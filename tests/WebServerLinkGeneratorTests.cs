@@ -110,6 +110,49 @@ namespace NationalInstruments.Web.ServerConfiguration.Utilities.Tests
             await Assert.ThrowsAsync<ObjectDisposedException>(() => generator.GetWebServerBaseUriAsync());
         }
 
+        [Fact]
+        public async Task UnreadableSummaryGivesNullUntilItIsMended()
+        {
+            Register(Path.Combine(_directory, "missing"), "");
+
+            using (var generator = new WebServerLinkGenerator(TimeSpan.Zero))
+            {
+                await AssertNullOnEveryCall(generator);
+
+                Register(_directory, "");
+                WriteSummary("{\"state\": ");
+                await AssertNullOnEveryCall(generator);
+
+                WriteSummary("{\"uri\": \"" + SummaryUri + "\"}");
+                Assert.Equal(SummaryUri, await generator.GetWebServerBaseUriAsync());
+            }
+        }
+
+        [Fact]
+        public async Task FailingCommandGivesNullUntilItIsMended()
+        {
+            Register("", Path.Combine(_directory, "missing"));
+
+            using (var generator = new WebServerLinkGenerator(TimeSpan.Zero))
+            {
+                await AssertNullOnEveryCall(generator);
+
+                Register("", WriteCommand("echo 'state: [unclosed'"));
+                await AssertNullOnEveryCall(generator);
+
+                Register("", WriteCommand("echo 'uri: " + CommandUri + "'"));
+                Assert.Equal(CommandUri, await generator.GetWebServerBaseUriAsync());
+            }
+        }
+
+        private static async Task AssertNullOnEveryCall(WebServerLinkGenerator generator)
+        {
+            for (var call = 0; call < 3; call++)
+            {
+                Assert.Null(await generator.GetWebServerBaseUriAsync());
+            }
+        }
+
         private static void Register(string configurationPath, string configurationCmdPath)
         {
             using (var key = Registry.LocalMachine.CreateSubKey(RegistryKeyName))

@@ -55,7 +55,7 @@ namespace NationalInstruments.Web.ServerConfiguration.Utilities
 
             lock (_lock)
             {
-                if (_refreshTask == null)
+                if (_refreshTask == null || _refreshTask.IsFaulted)
                     _refreshTask = _taskFactory(_refreshTaskCancellation.Token);
 
                 refreshTask = _refreshTask;
@@ -92,7 +92,7 @@ namespace NationalInstruments.Web.ServerConfiguration.Utilities
             {
                 if (_refreshTask == refreshTask)
                 {
-                    _cachedResult = _refreshTask.Result;
+                    _cachedResult = _refreshTask.GetAwaiter().GetResult();
                     _refreshTask = null;
                     _lastRefreshTimestamp = DateTime.UtcNow;
                 }

@@ -77,6 +77,8 @@ namespace NationalInstruments.Web.ServerConfiguration.Utilities.ConfigurationSum
             using (var process = BuildWebServerConfigProcess())
             {
                 var processTask = process.RunAsync(WebServerConfigurationTimeout, token);
+                if (processTask.IsFaulted)
+                    await processTask.ConfigureAwait(false);
                 var outputReader = process.StandardOutput;
 
                 try
