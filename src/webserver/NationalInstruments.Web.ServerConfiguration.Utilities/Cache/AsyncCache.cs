@@ -78,7 +78,7 @@ namespace NationalInstruments.Web.ServerConfiguration.Utilities
                     {
                         await
                             (await
-                                Task.WhenAny(_refreshTask, waitCompletionSource.WaitWithTimeoutAsync(_valueRefreshTimeout, token)).ConfigureAwait(false))
+                                Task.WhenAny(refreshTask, waitCompletionSource.WaitWithTimeoutAsync(_valueRefreshTimeout, token)).ConfigureAwait(false))
                                     .ConfigureAwait(false);
                     }
                     catch (TimeoutException)
