@@ -10,13 +10,13 @@ namespace NationalInstruments.Web.ServerConfiguration.SharedModels
     {
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            var isNullable = reader.TokenType == JsonToken.Null;
+            var isNullToken = reader.TokenType == JsonToken.Null;
 
             try
             {
                 return base.ReadJson(reader, objectType, existingValue, serializer);
             }
-            catch (JsonSerializationException) when (!isNullable)
+            catch (JsonSerializationException) when (!isNullToken)
             {
                 return Enum.ToObject(objectType, 0);
             }
