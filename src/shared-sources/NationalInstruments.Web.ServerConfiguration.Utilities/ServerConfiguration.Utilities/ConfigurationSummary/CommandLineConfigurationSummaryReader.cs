@@ -105,9 +105,7 @@ namespace NationalInstruments.Web.ServerConfiguration.Utilities.ConfigurationSum
                 .IgnoreUnmatchedProperties()
                 .Build();
 
-            var webServerSummaryYaml = deserializer.Deserialize<YamlWebServerSummary>(summaryCommandOutput);
-
-            return webServerSummaryYaml;
+            return deserializer.Deserialize<YamlWebServerSummary>(summaryCommandOutput);
         }
 
         private class YamlWebServerSummary
