@@ -15,7 +15,7 @@ namespace NationalInstruments.Web.ServerConfiguration.Utilities.Extensions
         /// ALERT: This is the recommended approach for running a process and waiting until it finishes without blocking.
         /// Please do not attempt to hand-roll these or use the process' WaitForExit method.
         /// </remarks>
-        public static async Task RunAsync(this Process process, System.TimeSpan timeout, CancellationToken token)
+        public static async Task RunAsync(this Process process, TimeSpan timeout, CancellationToken token)
         {
             var taskCompletionSource = new TaskCompletionSource<bool>();
             process.EnableRaisingEvents = true;

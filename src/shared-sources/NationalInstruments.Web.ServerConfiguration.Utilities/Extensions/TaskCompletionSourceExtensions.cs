@@ -7,7 +7,7 @@ namespace NationalInstruments.Web.ServerConfiguration.Utilities.Extensions
     internal static class TaskCompletionSourceExtensions
     {
         public static async Task<TResult> WaitWithTimeoutAsync<TResult>(this TaskCompletionSource<TResult> completionSource,
-            System.TimeSpan timeout, CancellationToken token)
+            TimeSpan timeout, CancellationToken token)
         {
             try
             {

@@ -158,7 +158,7 @@ namespace NationalInstruments.Web.ServerConfiguration.Utilities.ConfigurationSum
             }
         }
 
-        private static readonly System.TimeSpan WebServerConfigurationTimeout = System.TimeSpan.FromMinutes(10);
+        private static readonly TimeSpan WebServerConfigurationTimeout = TimeSpan.FromMinutes(10);
         private const string WebServerConfigurationSummaryArgs = "summary status -s";
         private readonly string _configurationAppPath;
     }
